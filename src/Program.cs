@@ -25,7 +25,16 @@ namespace WinAutomation.Actions.Runtime
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new Form1(args));
+            Application.Run(CreateForm(args));
+        }
+
+        // Mono loads the types of Form1's fields, and so the runtime, when it compiles a method that
+        // creates a Form1. Creating it here, compiled only once the resources are loaded, keeps
+        // that load behind them.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static Form CreateForm(string[] args)
+        {
+            return new Form1(args);
         }
 
         private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
