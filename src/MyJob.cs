@@ -508,6 +508,12 @@ namespace WinAutomation.Actions.Runtime
                 exceptionMessage = ex.Message;
                 exceptionInner = ex;
             }
+            // Input blocked at step 36 is released once a later step has been entered, on success
+            // and after either catch alike.
+            if (stepId > 36)
+            {
+                WinAutomation.Actions.Runtime.MouseAndKeyboardActions.MouseAndKeyboardActions.BlockInput(false);
+            }
             // Reached after the try both on success, with exceptionId 0, and after either catch,
             // so the outcome is always passed on with the flow name Main Flow.
             OnJobCompleted(exceptionId, exceptionMessage, "Main Flow", exceptionStepId, exceptionInner);

@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using WinAutomation.Actions.Runtime;
+using WinAutomation.Actions.Runtime.MouseAndKeyboardActions;
 using WinAutomation.Shared.Runtime;
 using Xunit;
 
@@ -134,6 +135,7 @@ public class MyJobTests : IDisposable
             try
             {
                 Assert.Equal(RunStatus.Succeeded, result.RunStatus);
+                Assert.False(MouseAndKeyboardActions.InputBlocked);
                 Assert.Equal(File.ReadAllText(list), File.ReadAllText(proxyFile));
                 string log = Path.Combine(folder, "proxymanager.log");
                 for (int wait = 0; wait < 50 && !File.Exists(log); wait++)

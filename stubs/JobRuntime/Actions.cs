@@ -2,8 +2,8 @@
  * Stand-in: the job runtime's actions, written for the replacement runtime in this folder from
  * what the compiled job calls. Files, processes and variables are handled with .NET itself; the
  * desktop work (finding, focusing and hiding windows, sending keys) is done on X11 by Debian's
- * xdotool. BlockInput is a plain stand-in that does nothing: on X11 it can't block the keyboard
- * and mouse without keeping the job's own keystrokes from the window too.
+ * xdotool. BlockInput is a plain stand-in that only keeps whether input is blocked: on X11 it
+ * can't block the keyboard and mouse without keeping the job's own keystrokes from the window too.
  * A failing action raises an ActionException with the ID the job's handler names for it.
  */
 using System;
@@ -214,9 +214,14 @@ namespace WinAutomation.Actions.Runtime.MouseAndKeyboardActions
 {
     public static class MouseAndKeyboardActions
     {
-        /// <summary>Plain stand-in: does nothing (see the top of this file).</summary>
+        /// <summary>Whether the job has input blocked, as BlockInput last set it.</summary>
+        public static bool InputBlocked { get; private set; }
+
+        /// <summary>Plain stand-in: blocks nothing (see the top of this file), only keeps the state
+        /// in InputBlocked.</summary>
         public static void BlockInput(bool block)
         {
+            InputBlocked = block;
         }
 
         /// <summary>Sends {Name} keys (Enter is X11's Return) and plain characters to the focused
