@@ -42,10 +42,10 @@ namespace WinAutomation.Actions.Runtime
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 // Only the simple name is compared, the text before the first comma, as in A.B
-                // taken from "A.B, Version=..., Culture=neutral". Any loaded assembly with that
-                // name matches whatever its version, and returning null leaves the load failure
-                // standing.
-                if (args.Name.Substring(0, args.Name.IndexOf(",")) == assembly.GetName().Name)
+                // taken from "A.B, Version=..., Culture=neutral", or the whole name when it has
+                // none. Any loaded assembly with that name matches whatever its version, and
+                // returning null leaves the load failure standing.
+                if (args.Name.Split(',')[0] == assembly.GetName().Name)
                 {
                     return assembly;
                 }
@@ -72,7 +72,7 @@ namespace WinAutomation.Actions.Runtime
         {
             // The resource name is built from the simple name, so a request for A.B looks for the
             // resource A.B.dll.
-            string assemblyName = string.Format("{0}.dll", args.Name.Substring(0, args.Name.IndexOf(',')));
+            string assemblyName = string.Format("{0}.dll", args.Name.Split(',')[0]);
             Stream assemblyStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyName);
             assemblyStream.Position = 0;
             byte[] assemblyData = new byte[assemblyStream.Length];
