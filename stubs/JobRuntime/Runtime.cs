@@ -63,7 +63,6 @@ namespace WinAutomation.Shared.Runtime
         protected int _PlaybackSpeed;
 
         private readonly Dictionary<string, string> persistedValues = new Dictionary<string, string>();
-        private int enteredStep;
         private string enteredAction;
 
         public event JobCompletedEventHandler JobCompleted;
@@ -80,7 +79,6 @@ namespace WinAutomation.Shared.Runtime
 
         protected void OnEnteringStep(int stepId, string actionName, bool isWaitAction)
         {
-            enteredStep = stepId;
             enteredAction = actionName;
             if (!string.IsNullOrEmpty(RawDate1))
             {
@@ -99,7 +97,7 @@ namespace WinAutomation.Shared.Runtime
             if (exceptionId != 0)
             {
                 result.RunStatus = RunStatus.Failed;
-                result.FailedAction = "#" + enteredStep + " '" + enteredAction + "' in " + flowName;
+                result.FailedAction = "#" + stepId + " '" + enteredAction + "' in " + flowName;
                 result.ErrorMessage = message;
             }
             JobCompleted?.Invoke(result);
