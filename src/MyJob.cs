@@ -38,13 +38,13 @@ namespace WinAutomation.Actions.Runtime
             this._PersistentVariableNames = new string[] {  }; this._EncryptPersistent = false;
             // Only indices 0, 1 and 2 of this list are read: the tool's folder, the proxy list
             // path and the append flag, in that order.
-            this._Variables.Add("commandlinearguments", (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.ListVariant<WinAutomation.Shared.Runtime.Variants.TextVariant>());
-            this._Variables.Add("foldersick", (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant());
-            this._Variables.Add("pathproxylist", (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant());
-            this._Variables.Add("appendmode", (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant());
-            this._Variables.Add("newproxies", (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant());
+            this._Variables.Add("commandlinearguments", new WinAutomation.Shared.Runtime.Variants.ListVariant<WinAutomation.Shared.Runtime.Variants.TextVariant>());
+            this._Variables.Add("foldersick", new WinAutomation.Shared.Runtime.Variants.TextVariant());
+            this._Variables.Add("pathproxylist", new WinAutomation.Shared.Runtime.Variants.TextVariant());
+            this._Variables.Add("appendmode", new WinAutomation.Shared.Runtime.Variants.TextVariant());
+            this._Variables.Add("newproxies", new WinAutomation.Shared.Runtime.Variants.TextVariant());
             // Receives the process ID returned when the proxy manager is launched.
-            this._Variables.Add("appprocessid", (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.NumericVariant());
+            this._Variables.Add("appprocessid", new WinAutomation.Shared.Runtime.Variants.NumericVariant());
             this.UpdateVariablesWithPersistentValues();
         }
         public override void Execute()
@@ -66,10 +66,10 @@ namespace WinAutomation.Actions.Runtime
                     // the proxy file nor a second manager instance is touched while either program
                     // is running.
                     OnEnteringStep(stepId = 1, "If Process", false);
-                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.IsProcessRunning((WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("sickrun")))
+                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.IsProcessRunning(new WinAutomation.Shared.Runtime.Variants.TextVariant("sickrun")))
                     {
                         OnEnteringStep(stepId = 2, "Display Notification", false);
-                        OnDisplayNotification(((System.String)(WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("Skipping as SickSubmitter is in the middle of a run.")));
+                        OnDisplayNotification((System.String)new WinAutomation.Shared.Runtime.Variants.TextVariant("Skipping as SickSubmitter is in the middle of a run."));
                         OnEnteringStep(stepId = 3, "End Job", false);
                         {
                             try
@@ -92,10 +92,10 @@ namespace WinAutomation.Actions.Runtime
                     // A running proxymanager process also ends the job here, before a second
                     // instance could be launched by the later Run Application step.
                     OnEnteringStep(stepId = 5, "If Process", false);
-                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.IsProcessRunning((WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("proxymanager")))
+                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.IsProcessRunning(new WinAutomation.Shared.Runtime.Variants.TextVariant("proxymanager")))
                     {
                         OnEnteringStep(stepId = 6, "Display Notification", false);
-                        OnDisplayNotification(((System.String)(WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("Skipping as Sick ProxyManger is running")));
+                        OnDisplayNotification((System.String)new WinAutomation.Shared.Runtime.Variants.TextVariant("Skipping as Sick ProxyManger is running"));
                         OnEnteringStep(stepId = 7, "End Job", false);
                         {
                             try
@@ -118,7 +118,7 @@ namespace WinAutomation.Actions.Runtime
                             // The list is copied into a Variant, filled by reference by the action
                             // and stored back. Every action below that outputs a value follows the
                             // same copy, call and write-back pattern.
-                            WinAutomation.Shared.Runtime.Variants.Variant listOfArguments = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant((object)this._Variables["commandlinearguments"]);
+                            WinAutomation.Shared.Runtime.Variants.Variant listOfArguments = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["commandlinearguments"]);
                             WinAutomation.Actions.Runtime.WinAutomationActions.WinAutomationActions.GetCommandLineArguments(ref listOfArguments);
                             // An ActionException from this step is ignored by the empty catch,
                             // leaving the list as InitializeVariables created it.
@@ -133,7 +133,7 @@ namespace WinAutomation.Actions.Runtime
                     // Only when this comparison of the argument count with 2 succeeds are the
                     // three arguments read and checked. Otherwise the job ends with Invalid
                     // Parameters before any file is read or written.
-                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.If(((WinAutomation.Shared.Runtime.Variants.Variant)this._Variables["commandlinearguments"]).GetProperty("Count"), (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(2)), 3, false))
+                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.If(this._Variables["commandlinearguments"].GetProperty("Count"), new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(2)), 3, false))
                     {
                         OnEnteringStep(stepId = 14, "Set Variable", false);
                         {
@@ -142,8 +142,8 @@ namespace WinAutomation.Actions.Runtime
                                 // A failure reading argument 0 is ignored, so foldersick stays
                                 // empty. Directory.Exists then returns false for it, and the job
                                 // ends with Folder Not Found.
-                                WinAutomation.Shared.Runtime.Variants.Variant variableValue = this._Variables["commandlinearguments"][(WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0))];
-                                WinAutomation.Shared.Runtime.Variants.Variant folderVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant((object)this._Variables["foldersick"]);
+                                WinAutomation.Shared.Runtime.Variants.Variant variableValue = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0))];
+                                WinAutomation.Shared.Runtime.Variants.Variant folderVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["foldersick"]);
                                 WinAutomation.Actions.Runtime.VariablesActions.Variables.SetVariable(variableValue, ref folderVariable);
                                 this._Variables["foldersick"] = folderVariable;
                             }
@@ -158,8 +158,8 @@ namespace WinAutomation.Actions.Runtime
                                 // A failure reading argument 1 leaves pathproxylist empty.
                                 // File.Exists returns false for an empty path, so the job then
                                 // ends with Proxy File Not Found.
-                                WinAutomation.Shared.Runtime.Variants.Variant variableValue1 = this._Variables["commandlinearguments"][(WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(1))];
-                                WinAutomation.Shared.Runtime.Variants.Variant proxyListVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant((object)this._Variables["pathproxylist"]);
+                                WinAutomation.Shared.Runtime.Variants.Variant variableValue1 = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(1))];
+                                WinAutomation.Shared.Runtime.Variants.Variant proxyListVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["pathproxylist"]);
                                 WinAutomation.Actions.Runtime.VariablesActions.Variables.SetVariable(variableValue1, ref proxyListVariable);
                                 this._Variables["pathproxylist"] = proxyListVariable;
                             }
@@ -173,8 +173,8 @@ namespace WinAutomation.Actions.Runtime
                             {
                                 // Argument 2 is kept as text and only ever compared with the text
                                 // true at the append test below.
-                                WinAutomation.Shared.Runtime.Variants.Variant variableValue2 = this._Variables["commandlinearguments"][(WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(2))];
-                                WinAutomation.Shared.Runtime.Variants.Variant appendModeVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant((object)this._Variables["appendmode"]);
+                                WinAutomation.Shared.Runtime.Variants.Variant variableValue2 = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(2))];
+                                WinAutomation.Shared.Runtime.Variants.Variant appendModeVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["appendmode"]);
                                 WinAutomation.Actions.Runtime.VariablesActions.Variables.SetVariable(variableValue2, ref appendModeVariable);
                                 this._Variables["appendmode"] = appendModeVariable;
                             }
@@ -268,8 +268,8 @@ namespace WinAutomation.Actions.Runtime
                     {
                         try
                         {
-                            WinAutomation.Shared.Runtime.Variants.Variant textFilePath = (WinAutomation.Shared.Runtime.Variants.Variant)this._Variables["pathproxylist"];
-                            WinAutomation.Shared.Runtime.Variants.Variant textFromFile = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant((object)this._Variables["newproxies"]);
+                            WinAutomation.Shared.Runtime.Variants.Variant textFilePath = this._Variables["pathproxylist"];
+                            WinAutomation.Shared.Runtime.Variants.Variant textFromFile = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["newproxies"]);
                             WinAutomation.Actions.Runtime.FileFolderActions.FileFolderActions.ReadTextFromFile(textFilePath, ref textFromFile, false);
                             this._Variables["newproxies"] = textFromFile;
                         }
@@ -293,7 +293,7 @@ namespace WinAutomation.Actions.Runtime
                     // The write mode comes from the third argument compared with the text true.
                     // Both branches build the same target path and differ only in the third
                     // argument to WriteTextToFile: true here, false in the else branch.
-                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.If(this._Variables["appendmode"], (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("true"), 0, false))
+                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.If(this._Variables["appendmode"], new WinAutomation.Shared.Runtime.Variants.TextVariant("true"), 0, false))
                     {
                         OnEnteringStep(stepId = 31, "Write Text To File", false);
                         {
@@ -301,8 +301,8 @@ namespace WinAutomation.Actions.Runtime
                             {
                                 // The target is the folder followed by \proxies\proxies.txt. For
                                 // example, the folder D:\App gives D:\App\proxies\proxies.txt.
-                                WinAutomation.Shared.Runtime.Variants.Variant newtextFilePath = (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("") + this._Variables["foldersick"] + (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("\\proxies\\proxies.txt");
-                                WinAutomation.Shared.Runtime.Variants.Variant textToWrite = (WinAutomation.Shared.Runtime.Variants.Variant)this._Variables["newproxies"];
+                                WinAutomation.Shared.Runtime.Variants.Variant newtextFilePath = new WinAutomation.Shared.Runtime.Variants.TextVariant("") + this._Variables["foldersick"] + new WinAutomation.Shared.Runtime.Variants.TextVariant("\\proxies\\proxies.txt");
+                                WinAutomation.Shared.Runtime.Variants.Variant textToWrite = this._Variables["newproxies"];
                                 // The new list is added after whatever the file already holds, so
                                 // the entries of repeated runs accumulate. Only ID 1040601 stops
                                 // the job; any other ActionException is ignored and the flow
@@ -325,8 +325,8 @@ namespace WinAutomation.Actions.Runtime
                         {
                             try
                             {
-                                WinAutomation.Shared.Runtime.Variants.Variant newtextFilePath1 = (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("") + this._Variables["foldersick"] + (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("\\proxies\\proxies.txt");
-                                WinAutomation.Shared.Runtime.Variants.Variant textToWrite1 = (WinAutomation.Shared.Runtime.Variants.Variant)this._Variables["newproxies"];
+                                WinAutomation.Shared.Runtime.Variants.Variant newtextFilePath1 = new WinAutomation.Shared.Runtime.Variants.TextVariant("") + this._Variables["foldersick"] + new WinAutomation.Shared.Runtime.Variants.TextVariant("\\proxies\\proxies.txt");
+                                WinAutomation.Shared.Runtime.Variants.Variant textToWrite1 = this._Variables["newproxies"];
                                 // The file's content is replaced with the new list. As in the
                                 // append branch, only ID 1040601 stops the job.
                                 WinAutomation.Actions.Runtime.FileFolderActions.FileFolderActions.WriteTextToFile(newtextFilePath1, textToWrite1, false, 1);
@@ -348,10 +348,10 @@ namespace WinAutomation.Actions.Runtime
                             // The manager is launched only after the proxy file has been written,
                             // from the same folder, with no arguments and with that folder as its
                             // working directory.
-                            WinAutomation.Shared.Runtime.Variants.Variant filePath = (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("") + this._Variables["foldersick"] + (WinAutomation.Shared.Runtime.Variants.Variant)new WinAutomation.Shared.Runtime.Variants.TextVariant("\\proxymanager.exe");
+                            WinAutomation.Shared.Runtime.Variants.Variant filePath = new WinAutomation.Shared.Runtime.Variants.TextVariant("") + this._Variables["foldersick"] + new WinAutomation.Shared.Runtime.Variants.TextVariant("\\proxymanager.exe");
                             WinAutomation.Shared.Runtime.Variants.Variant arguments = new WinAutomation.Shared.Runtime.Variants.TextVariant("");
-                            WinAutomation.Shared.Runtime.Variants.Variant workingDirectory = (WinAutomation.Shared.Runtime.Variants.Variant)this._Variables["foldersick"];
-                            WinAutomation.Shared.Runtime.Variants.Variant processID = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant((object)this._Variables["appprocessid"]);
+                            WinAutomation.Shared.Runtime.Variants.Variant workingDirectory = this._Variables["foldersick"];
+                            WinAutomation.Shared.Runtime.Variants.Variant processID = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["appprocessid"]);
                             WinAutomation.Shared.Runtime.Variants.Variant terminalProcessID = null;
                             WinAutomation.Shared.Runtime.Variants.Variant windowHandle = null;
                             WinAutomation.Actions.Runtime.SystemActions.SystemActions.RunApplication(filePath, arguments, workingDirectory, ref processID, ref terminalProcessID, ref windowHandle, 0, 1, false, 10);
