@@ -185,7 +185,7 @@ namespace WinAutomation.Actions.Runtime
                         OnEnteringStep(stepId = 17, "If File Exists", false);
                         // The proxy file is checked before the folder, so when both are missing
                         // the reported message is Proxy File Not Found.
-                        if ((System.IO.File.Exists(System.Convert.ToString((System.String)this._Variables["pathproxylist"]))) != true)
+                        if (!System.IO.File.Exists((System.String)this._Variables["pathproxylist"]))
                         {
                             OnEnteringStep(stepId = 18, "End Job", false);
                             {
@@ -208,7 +208,7 @@ namespace WinAutomation.Actions.Runtime
                         OnEnteringStep(stepId = 20, "If Folder Exists", false);
                         // Directory.Exists also returns false for a path that names a file rather
                         // than a folder, which ends the job here too.
-                        if ((System.IO.Directory.Exists(System.Convert.ToString((System.String)this._Variables["foldersick"]))) != true)
+                        if (!System.IO.Directory.Exists((System.String)this._Variables["foldersick"]))
                         {
                             OnEnteringStep(stepId = 21, "End Job", false);
                             {
