@@ -76,7 +76,7 @@ namespace WinAutomation.Actions.Runtime
                             {
                                 // The early exits pass status 0, no message and false. The
                                 // validation exits further down pass a message and true instead.
-                                WinAutomation.Shared.Runtime.Variants.Variant mystatus = new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0));
+                                WinAutomation.Shared.Runtime.Variants.Variant mystatus = new WinAutomation.Shared.Runtime.Variants.NumericVariant(0);
                                 WinAutomation.Shared.Runtime.Variants.Variant myjobMessage = null;
                                 WinAutomation.Actions.Runtime.Conditionals.Conditionals.EndJob(mystatus, myjobMessage, false);
                             }
@@ -100,7 +100,7 @@ namespace WinAutomation.Actions.Runtime
                         {
                             try
                             {
-                                WinAutomation.Shared.Runtime.Variants.Variant mystatus1 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0));
+                                WinAutomation.Shared.Runtime.Variants.Variant mystatus1 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(0);
                                 WinAutomation.Shared.Runtime.Variants.Variant myjobMessage1 = null;
                                 WinAutomation.Actions.Runtime.Conditionals.Conditionals.EndJob(mystatus1, myjobMessage1, false);
                             }
@@ -133,7 +133,7 @@ namespace WinAutomation.Actions.Runtime
                     // Only when this comparison of the argument count with 2 succeeds are the
                     // three arguments read and checked. Otherwise the job ends with Invalid
                     // Parameters before any file is read or written.
-                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.If(this._Variables["commandlinearguments"].GetProperty("Count"), new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(2)), 3, false))
+                    if (WinAutomation.Actions.Runtime.Conditionals.Conditionals.If(this._Variables["commandlinearguments"].GetProperty("Count"), new WinAutomation.Shared.Runtime.Variants.NumericVariant(2), 3, false))
                     {
                         OnEnteringStep(stepId = 14, "Set Variable", false);
                         {
@@ -142,7 +142,7 @@ namespace WinAutomation.Actions.Runtime
                                 // A failure reading argument 0 is ignored, so foldersick stays
                                 // empty. Directory.Exists then returns false for it, and the job
                                 // ends with Folder Not Found.
-                                WinAutomation.Shared.Runtime.Variants.Variant variableValue = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0))];
+                                WinAutomation.Shared.Runtime.Variants.Variant variableValue = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(0)];
                                 WinAutomation.Shared.Runtime.Variants.Variant folderVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["foldersick"]);
                                 WinAutomation.Actions.Runtime.VariablesActions.Variables.SetVariable(variableValue, ref folderVariable);
                                 this._Variables["foldersick"] = folderVariable;
@@ -158,7 +158,7 @@ namespace WinAutomation.Actions.Runtime
                                 // A failure reading argument 1 leaves pathproxylist empty.
                                 // File.Exists returns false for an empty path, so the job then
                                 // ends with Proxy File Not Found.
-                                WinAutomation.Shared.Runtime.Variants.Variant variableValue1 = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(1))];
+                                WinAutomation.Shared.Runtime.Variants.Variant variableValue1 = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(1)];
                                 WinAutomation.Shared.Runtime.Variants.Variant proxyListVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["pathproxylist"]);
                                 WinAutomation.Actions.Runtime.VariablesActions.Variables.SetVariable(variableValue1, ref proxyListVariable);
                                 this._Variables["pathproxylist"] = proxyListVariable;
@@ -173,7 +173,7 @@ namespace WinAutomation.Actions.Runtime
                             {
                                 // Argument 2 is kept as text and only ever compared with the text
                                 // true at the append test below.
-                                WinAutomation.Shared.Runtime.Variants.Variant variableValue2 = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(2))];
+                                WinAutomation.Shared.Runtime.Variants.Variant variableValue2 = this._Variables["commandlinearguments"][new WinAutomation.Shared.Runtime.Variants.NumericVariant(2)];
                                 WinAutomation.Shared.Runtime.Variants.Variant appendModeVariable = WinAutomation.Shared.Runtime.Variants.Variant.CreateVariant(this._Variables["appendmode"]);
                                 WinAutomation.Actions.Runtime.VariablesActions.Variables.SetVariable(variableValue2, ref appendModeVariable);
                                 this._Variables["appendmode"] = appendModeVariable;
@@ -191,7 +191,7 @@ namespace WinAutomation.Actions.Runtime
                             {
                                 try
                                 {
-                                    WinAutomation.Shared.Runtime.Variants.Variant mystatus2 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0));
+                                    WinAutomation.Shared.Runtime.Variants.Variant mystatus2 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(0);
                                     WinAutomation.Shared.Runtime.Variants.Variant myjobMessage2 = new WinAutomation.Shared.Runtime.Variants.TextVariant("Proxy File Not Found");
                                     // Here a message and true are passed, unlike the early exits,
                                     // so the reason for stopping goes to the runtime with the
@@ -214,7 +214,7 @@ namespace WinAutomation.Actions.Runtime
                             {
                                 try
                                 {
-                                    WinAutomation.Shared.Runtime.Variants.Variant mystatus3 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0));
+                                    WinAutomation.Shared.Runtime.Variants.Variant mystatus3 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(0);
                                     WinAutomation.Shared.Runtime.Variants.Variant myjobMessage3 = new WinAutomation.Shared.Runtime.Variants.TextVariant("Folder Not Found");
                                     WinAutomation.Actions.Runtime.Conditionals.Conditionals.EndJob(mystatus3, myjobMessage3, true);
                                 }
@@ -236,7 +236,7 @@ namespace WinAutomation.Actions.Runtime
                         {
                             try
                             {
-                                WinAutomation.Shared.Runtime.Variants.Variant mystatus4 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0));
+                                WinAutomation.Shared.Runtime.Variants.Variant mystatus4 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(0);
                                 WinAutomation.Shared.Runtime.Variants.Variant myjobMessage4 = new WinAutomation.Shared.Runtime.Variants.TextVariant("Invalid Parameters");
                                 WinAutomation.Actions.Runtime.Conditionals.Conditionals.EndJob(mystatus4, myjobMessage4, true);
                             }
@@ -250,7 +250,7 @@ namespace WinAutomation.Actions.Runtime
                         {
                             try
                             {
-                                WinAutomation.Shared.Runtime.Variants.Variant mystatus5 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(new System.Decimal(0));
+                                WinAutomation.Shared.Runtime.Variants.Variant mystatus5 = new WinAutomation.Shared.Runtime.Variants.NumericVariant(0);
                                 WinAutomation.Shared.Runtime.Variants.Variant myjobMessage5 = new WinAutomation.Shared.Runtime.Variants.TextVariant("");
                                 WinAutomation.Actions.Runtime.Conditionals.Conditionals.EndJob(mystatus5, myjobMessage5, true);
                             }
