@@ -68,7 +68,7 @@ namespace WinAutomation.Actions.Runtime
             }
         }
 
-        private static Assembly CurrentDomain_AssemblyResolve2(object sender, ResolveEventArgs args)
+        private static Assembly CurrentDomain_AssemblyResolveFromResource(object sender, ResolveEventArgs args)
         {
             // The resource name is built from the simple name, so a request for A.B looks for the
             // resource A.B.dll.
